@@ -1,0 +1,9 @@
+using System;
+
+namespace AlroTo.Framework.Data.DAO
+{
+	public class DaoException : Exception
+	{
+		public DaoException(string message, Exception inner) : base(message, inner) {}
+	}
+}
