@@ -1,13 +1,15 @@
 #!/bin/sh
 # Prepares a Debian machine for building, testing and running the back end: Mono, the three
-# database servers with the project's database and user on each, and the schemas of the two
-# programs. Run as root; running it again changes nothing that is already in place.
+# database servers with the project's database and user on each, the schemas of the two
+# programs, CUPS with a PDF queue, and the winspool stand-in. Run as root; running it again
+# changes nothing that is already in place.
 set -e
 cd "$(dirname "$0")"
 
 export DEBIAN_FRONTEND=noninteractive
 apt-get update
-apt-get install -y mono-complete mariadb-server postgresql firebird3.0-server
+apt-get install -y mono-complete mariadb-server postgresql firebird3.0-server \
+  cups printer-driver-cups-pdf poppler-utils gcc
 
 # MariaDB: database and user backend (ProcessadorDoERP and the framework's MySql provider).
 service mariadb start
@@ -20,6 +22,7 @@ service postgresql start
 su postgres -c "psql -qc \"DO \\\$\\\$ BEGIN IF NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'backend') THEN CREATE USER backend PASSWORD 'backend'; END IF; END \\\$\\\$\""
 su postgres -c "psql -tc \"SELECT 1 FROM pg_database WHERE datname = 'backend'\"" | grep -q 1 ||
   su postgres -c "createdb -O backend backend"
+PGPASSWORD=backend psql -q -h localhost -U backend backend -f 003_MonitorDeImpressao/schema.sql
 
 # Firebird 3: user BACKEND and the database it owns (the Firebird provider). The user is made by
 # SYSDBA from a database of its own, then dropped, since the security database takes no remote
@@ -35,3 +38,10 @@ COMMIT;
 DROP DATABASE;
 CREATE DATABASE 'localhost:$FDB' USER 'BACKEND' PASSWORD 'backend';
 SQL
+
+# CUPS with the queue PDF (cups-pdf), the printer MonitorDeImpressao's DriveProprio jobs can name.
+service cups start
+lpadmin -p PDF -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd
+
+# The winspool stand-in, for MonitorDeImpressao's DriveGenerico jobs.
+gcc -shared -fPIC -o stubs/winspool/libwinspool.Drv.so stubs/winspool/winspool.c

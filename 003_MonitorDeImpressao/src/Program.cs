@@ -2,7 +2,6 @@ using System;
 using System.ServiceProcess;
 using System.Threading;
 using AlroTo.Framework.Core;
-using AlroTo.Framework.Core.Logging;
 
 namespace MonitorDeImpressao
 {

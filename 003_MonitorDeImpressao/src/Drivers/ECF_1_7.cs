@@ -1,11 +1,8 @@
 using System;
 using ACBrFramework.ECF;
-using ACBrFramework.NFe;
 using System.Xml;
-using ACBrFramework.Sintegra;
 using ACBrFramework;
 using AlroTo.Framework.Core;
-using MonitorDeImpressao.Properties;
 
 namespace MonitorDeImpressao.Drivers
 {

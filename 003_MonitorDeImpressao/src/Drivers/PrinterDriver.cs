@@ -151,6 +151,7 @@ namespace MonitorDeImpressao.Drivers
         }
 
         public static char ESC = (char)27;
+        public const int STX = 2;
 
         /// <summary>
         /// A missing height resets to 80, replacing any height a subclass set in its constructor. A

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.IO.Ports;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -118,12 +119,13 @@ namespace AlroTo.Framework.Core.Drives.Printers
 		{
 			string[] linhas = text.Split('\n');
 			int proxima = 0;
+			// Mono fails with a NullReferenceException when PrinterName names no installed printer.
+			if (!PrinterSettings.InstalledPrinters.Cast<string>().Contains(printer))
+				throw new ArgumentException("Impressora <" + printer + "> não encontrada");
 			using (Font fonte = new Font(FontFamily.GenericMonospace, 8.25f))
 			using (PrintDocument documento = new PrintDocument())
 			{
 				documento.PrinterSettings.PrinterName = printer;
-				if (!documento.PrinterSettings.IsValid)
-					throw new InvalidPrinterException(documento.PrinterSettings);
 				documento.PrintPage += (sender, e) =>
 				{
 					float y = e.MarginBounds.Top;
