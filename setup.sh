@@ -16,6 +16,7 @@ service mariadb start
 mariadb -e "CREATE DATABASE IF NOT EXISTS backend;
   CREATE USER IF NOT EXISTS 'backend'@'localhost' IDENTIFIED BY 'backend';
   GRANT ALL ON backend.* TO 'backend'@'localhost';"
+mariadb -ubackend -pbackend backend < 004_EvreLin/schema.sql
 
 # PostgreSQL: database and user backend (MonitorDeImpressao and the Postgres provider).
 service postgresql start

@@ -81,6 +81,7 @@ namespace EvreLin
                 {
                     Logger.LogarException(ex, logicadoservico);
                     multiplicador = 10;
+                    totalErros++;
                 }
                 Thread.Sleep(Sleep * multiplicador);
             }
@@ -88,6 +89,7 @@ namespace EvreLin
 
             if (reiniciar)
             {
+                totalErros = 0;
                 Logger.Log(null, "Reiniciando Thread do Serviço...", Status.Nulo, null, logicadoservico);
                 this.Iniciar();
             }
