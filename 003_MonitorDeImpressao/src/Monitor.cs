@@ -9,7 +9,6 @@ namespace MonitorDeImpressao
     public class Monitor
     {
         private LogicaDoServico logicaDoServico;
-        private Thread thread;
         private volatile bool terminar;
 
         public Monitor()
@@ -20,8 +19,7 @@ namespace MonitorDeImpressao
         public void Iniciar()
         {
             terminar = false;
-            thread = new Thread(new ThreadStart(ExecutarEmLoop));
-            thread.Start();
+            new Thread(new ThreadStart(ExecutarEmLoop)).Start();
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace AlroTo.Framework.Core.Drives.Printers
 			{
 				using (SerialPort serial = new SerialPort(port, baud))
 				{
-					serial.WriteTimeout = timeout == -1 ? SerialPort.InfiniteTimeout : timeout;
+					serial.WriteTimeout = timeout;
 					serial.Open();
 					byte[] bytes = Bytes(text);
 					serial.Write(bytes, 0, bytes.Length);
