@@ -1,12 +1,11 @@
 using System;
-using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml;
 using AlroTo.Framework.Core;
-using AlroTo.Framework.Data.DAO;
+using AlroTo.Framework.Tests;
 using MonitorDeImpressao.Drivers;
 using Xunit;
 
@@ -31,15 +30,7 @@ namespace MonitorDeImpressao.Tests
 
         private static object Executar(string sql, params object[] valores)
         {
-            object resultado = null;
-            Utils.DoAction(Conexao, m =>
-            {
-                IDbCommand cmd = m.NewCommand(sql, CommandType.Text);
-                for (int i = 0; i < valores.Length; i++)
-                    m.NewParam(cmd, "p" + i, valores[i]);
-                resultado = cmd.ExecuteScalar();
-            });
-            return resultado;
+            return Banco.Executar(Conexao, sql, valores);
         }
 
         private static int Enfileirar(string conteudo, LogicaDoServico.MetodoDeAcesso metodo, string destino,

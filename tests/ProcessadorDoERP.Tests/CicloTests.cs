@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using AlroTo.Framework.Core;
 using AlroTo.Framework.Data.DAO;
+using AlroTo.Framework.Tests;
 using EvreLin;
 using ProcessadorDoERP;
 using Xunit;
@@ -24,15 +25,7 @@ namespace ProcessadorDoERP.Tests
 
         private static object Executar(string sql, params object[] valores)
         {
-            object resultado = null;
-            Utils.DoAction(Conexao, m =>
-            {
-                IDbCommand cmd = m.NewCommand(sql, CommandType.Text);
-                for (int i = 0; i < valores.Length; i++)
-                    m.NewParam(cmd, "p" + i, valores[i]);
-                resultado = cmd.ExecuteScalar();
-            });
-            return resultado;
+            return Banco.Executar(Conexao, sql, valores);
         }
 
         private static int NovaOperacao()
