@@ -4,12 +4,13 @@ namespace MonitorDeImpressao
 {
     /// <summary>
     /// Runs LogicaDoServico.Processar on its own thread, waiting 1000 ms times SleepMultiplicator
-    /// between cycles, until Parar; Continuar starts it again.
+    /// between cycles, until Parar; Continuar starts it again. One loop runs at a time.
     /// </summary>
     public class Monitor
     {
         private LogicaDoServico logicaDoServico;
         private volatile bool terminar;
+        private bool rodando;
 
         public Monitor()
         {
@@ -18,7 +19,12 @@ namespace MonitorDeImpressao
 
         public void Iniciar()
         {
-            terminar = false;
+            lock (this)
+            {
+                terminar = false;
+                if (rodando) return;
+                rodando = true;
+            }
             new Thread(new ThreadStart(ExecutarEmLoop)).Start();
         }
 
@@ -37,8 +43,10 @@ namespace MonitorDeImpressao
 
         private void ExecutarEmLoop()
         {
-            while (!terminar)
+            while (true)
             {
+                lock (this)
+                    if (terminar) { rodando = false; return; }
                 logicaDoServico.Processar();
                 Thread.Sleep(1000 * LogicaDoServico.SleepMultiplicator);
             }

@@ -162,7 +162,18 @@ namespace MonitorDeImpressao.Tests
             Assert.False(Esperar(() => Situacao(segundo) == "S1"));
             monitor.Continuar();
             Assert.True(Esperar(() => Situacao(segundo) == "S1"));
+            monitor.Continuar();
+            int terceiro = Enfileirar("tres", LogicaDoServico.MetodoDeAcesso.Arquivo, arquivo);
+            int aberto = Enfileirar("quatro", LogicaDoServico.MetodoDeAcesso.PortasCOM, Path.Combine(pasta, "ttyS99"));
+            Thread.Sleep(4000);
+            Assert.Equal(1L, Tentativas(terceiro));
+            Assert.InRange(Tentativas(aberto), 1L, 4L);
             monitor.Parar();
+        }
+
+        private static long Tentativas(int codigo)
+        {
+            return (long)Executar("select count(*) from log_console where texto like @p0", "Imprimindo registro " + codigo + " %");
         }
 
         private static bool Esperar(Func<bool> condicao)
