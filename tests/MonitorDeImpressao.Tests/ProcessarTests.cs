@@ -55,7 +55,7 @@ namespace MonitorDeImpressao.Tests
             Assert.Equal("linha 1\nação", File.ReadAllText(arquivo, System.Text.Encoding.GetEncoding(28591)));
             Assert.Equal("S1", Situacao(job));
             Assert.Equal("N0", Situacao(outroSerial));
-            Assert.Equal(1L, Executar("select count(*) from log_console where texto like @p0 and tipo = 108", "Imprimindo registro " + job + " %"));
+            Assert.Equal(1L, Tentativas(job));
             Assert.Equal(1, LogicaDoServico.SleepMultiplicator);
         }
 
@@ -173,7 +173,7 @@ namespace MonitorDeImpressao.Tests
 
         private static long Tentativas(int codigo)
         {
-            return (long)Executar("select count(*) from log_console where texto like @p0", "Imprimindo registro " + codigo + " %");
+            return (long)Executar("select count(*) from log_console where texto like @p0 and tipo = 108", "Imprimindo registro " + codigo + " %");
         }
 
         private static bool Esperar(Func<bool> condicao)
