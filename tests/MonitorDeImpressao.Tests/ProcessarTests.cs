@@ -89,7 +89,7 @@ namespace MonitorDeImpressao.Tests
         [Fact]
         public void DriveProprioJobReachesTheCupsPdfQueue()
         {
-            string marca = "Cupom " + Guid.NewGuid().ToString("N");
+            string marca = "Cupom " + DateTime.Now.Ticks;
             string saida = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
             DateTime inicio = DateTime.Now.AddSeconds(-1);
             int job = Enfileirar("Loja\n" + marca, LogicaDoServico.MetodoDeAcesso.DriveProprio, "PDF");
