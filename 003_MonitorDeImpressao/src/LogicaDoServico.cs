@@ -76,11 +76,10 @@ namespace MonitorDeImpressao
 
         public DataTable ObterTerminalMDB()
         {
-            string caminho = Settings.GetString("CurrentPath", "") + "\\";
-            // This test never succeeds, because a backslash was appended to the setting on the
-            // line above.
+            string caminho = Settings.GetString("CurrentPath", "");
             if (caminho == "")
                 caminho = System.IO.Path.GetDirectoryName(System.Environment.CommandLine);
+            caminho += "\\";
 
             string Con = "Provider=Microsoft.Jet.OLEDB.4.0; Jet OLEDB:Database Password=<db-password>; Data Source=" + caminho + "terminal.mdb";
             string Str = "select * from ConfiguradorTerminal";
@@ -376,7 +375,7 @@ namespace MonitorDeImpressao
             
             foreach (var c in e)
             {
-                if (c < 30)
+                if (c < 32)
                     res.Append('(').Append(c.ToString()).Append(')');
                 else
                     res.Append((char)c);

@@ -142,14 +142,11 @@ namespace ACBrFramework.ECF
         }
 
         /// <summary>
-        /// A negative value is a discount. Once the coupon is in payment, it is subtotalized already
-        /// and a new call changes nothing.
+        /// A negative value is a discount. Once the coupon is in payment, the printer refuses it.
         /// </summary>
         public void SubtotalizaCupom(decimal descontoAcrescimo, string mensagemRodape)
         {
-            Exigir(EstadoECF.Venda, EstadoECF.Pagamento);
-            if (estado == EstadoECF.Pagamento)
-                return;
+            Exigir(EstadoECF.Venda);
             if (subtotal + descontoAcrescimo < 0)
                 throw new ArgumentException("Desconto maior que o subtotal do cupom");
             this.descontoAcrescimo = descontoAcrescimo;

@@ -114,13 +114,14 @@ namespace MonitorDeImpressao.Tests
         {
             File.WriteAllText("ecf-teste.txt", "");
             int job = Enfileirar("<ECF modelo=\"epson\" versao=\"1.8\"><cupom cpf=\"1\" nome=\"Ana\" endereco=\"Rua\" obs=\"Volte sempre\">" +
-                "<item codigo=\"7\" descricao=\"Cafe\" aliquota=\"T18\" qtd=\"2\" valor=\"3\"/><efetuarPagamento forma=\"00\" valor=\"10\" desconto=\"0\"/>" +
+                "<item codigo=\"7\" descricao=\"Cafe\" aliquota=\"T18\" qtd=\"2\" valor=\"3\"/><efetuarPagamento forma=\"00\" valor=\"4\" desconto=\"0\"/>" +
+                "<efetuarPagamento forma=\"00\" valor=\"6\" desconto=\"0\"/>" +
                 "</cupom><abrirRelatorioGerencial/>A|B<fecharRelatorioGerencial/></ECF>", LogicaDoServico.MetodoDeAcesso.DLL, "");
             logica.Processar();
             Assert.Equal("S1", Situacao(job));
             string impresso = File.ReadAllText("ecf-teste.txt");
             Assert.Contains("001 7 Cafe 2 x 3.00 T18 6.00\n", impresso);
-            Assert.Contains("TOTAL R$ 6.00\nTROCO R$ 4.00\n\nVolte sempre\nFIM DO CUPOM\nRELATORIO GERENCIAL\nA\nB\nFIM DO RELATORIO\n", impresso);
+            Assert.Contains("Dinheiro R$ 4.00\nDinheiro R$ 6.00\nTOTAL R$ 6.00\nTROCO R$ 4.00\n\nVolte sempre\nFIM DO CUPOM\nRELATORIO GERENCIAL\nA\nB\nFIM DO RELATORIO\n", impresso);
         }
 
         [Fact]

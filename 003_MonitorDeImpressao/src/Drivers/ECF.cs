@@ -152,8 +152,10 @@ namespace MonitorDeImpressao.Drivers
             try
             {
                 // The discount is negated because SubtotalizaCupom takes a signed adjustment. For
-                // example, a discount of 5.00 is sent as -5.00.
-                dispositivo.SubtotalizaCupom(desconto * -1, ""); 
+                // example, a discount of 5.00 is sent as -5.00. A coupon already in payment is
+                // subtotalized once only.
+                if (dispositivo.Estado != EstadoECF.Pagamento)
+                    dispositivo.SubtotalizaCupom(desconto * -1, ""); 
                 dispositivo.EfetuaPagamento(codFormaPagto, valor); 
             }
             catch (Exception ex)
@@ -272,10 +274,10 @@ namespace MonitorDeImpressao.Drivers
         private void Cadastra_FormasPagamento(string descricao)
         {
             ///obtem o tamanho da lista que existe atualmente cadastrado no ECF
-            ///subtrai 1 pois na lista conta a partir de zero
-            int Tamanho_Lista = dispositivo.FormasPagamento.Length - 1;
-            // The index passed is the current count minus one, the same as the last existing
-            // entry. With 5 methods registered, "4" is sent.
+            ///como a lista conta a partir de zero, o tamanho é a posição seguinte à última
+            int Tamanho_Lista = dispositivo.FormasPagamento.Length;
+            // The index passed is the current count, the position after the last existing
+            // entry. With 5 methods registered, "5" is sent.
             dispositivo.ProgramaFormaPagamento(descricao, false, Tamanho_Lista.ToString());
 
             // Reloads the list so that FormasPagamento includes the method just programmed.

@@ -74,8 +74,9 @@ namespace MonitorDeImpressao.Drivers
             try
             {
                 // The discount is passed negated, so a discount of 5.00 becomes a subtotal
-                // adjustment of -5.00.
-                dispositivo.SubtotalizaCupom(desconto * -1, "");
+                // adjustment of -5.00. A coupon already in payment is subtotalized once only.
+                if (dispositivo.Estado != EstadoECF.Pagamento)
+                    dispositivo.SubtotalizaCupom(desconto * -1, "");
                 dispositivo.EfetuaPagamento(codFormaPagto, valor);                
             }
             catch (Exception e)
