@@ -22,6 +22,7 @@ namespace ProcessadorDoERP.Tests
     {
         private static readonly string Conexao = Settings.GetString("LocalConnection_1");
         private const string Servico = "Servico.ProcessadorDoERP.Teste";
+        private static object programa;
 
         private static object Executar(string sql, params object[] valores)
         {
@@ -71,7 +72,7 @@ namespace ProcessadorDoERP.Tests
         {
             Executar("delete from Engines where identificacao = @p0", Servico);
             Executar("insert into Engines (identificacao, codigoloja, sleep, ativo) values (@p0, '0', 20, @p1)", Servico, ativo);
-            object programa = Programa("OnStart");
+            programa = Programa("OnStart");
             try
             {
                 return etapas.All(Esperar);
@@ -133,6 +134,22 @@ namespace ProcessadorDoERP.Tests
             Thread.Sleep(500);
             Assert.Equal("NN", Operacao(operacao));
             Executar("update operacoes set iniciado = 'S', finalizado = 'S' where codigo = @p0", operacao);
+        }
+
+        [Fact]
+        public void PauseAndContinueWithinOneSleepLeaveOneLoop()
+        {
+            int log = 0;
+            Assert.True(Rodar("S",
+                () => Status() == (int)EvreLin.Status.Dormindo,
+                () =>
+                {
+                    // By then the loops of earlier tests have logged their stop.
+                    Thread.Sleep(500);
+                    log = UltimoLog();
+                    return Programa("OnContinue", Programa("OnPause", programa)) != null;
+                },
+                () => Logs("Serviço parado", EvreLin.Status.Nulo, log) == 1));
         }
 
         [Fact]

@@ -48,11 +48,10 @@ namespace EvreLin
 
         public System.Data.DataTable ObterTerminalMDB()
         {
-            // The trailing backslash is added before the empty check, so that check never matches
-            // and the fallback to the command-line directory does not run.
-            string path = Settings.GetString("CurrentPath", "") + "\\";
+            string path = Settings.GetString("CurrentPath", "");
             if (path == "")
                 path = System.IO.Path.GetDirectoryName(System.Environment.CommandLine);
+            path += "\\";
 
             string conn = "Provider=Microsoft.Jet.OLEDB.4.0; Jet OLEDB:Database Password=<MDB_PASSWORD>; Data Source=" + path + "terminal.mdb";
             string sql = "select * from ConfiguradorTerminal";
@@ -224,19 +223,25 @@ namespace EvreLin
             manager.NewParam(command, "identificacao", Settings.GetString("serviceID", ""));
             manager.NewParam(command, "codigoloja", codigoloja);
             IDataReader cursor = command.ExecuteReader();
-            if (cursor.Read())
+            try
             {
-                _retorno_sleep = cursor.GetInt32(0);
-                // Flag columns are single characters; only 'S' counts as true.
-                _retorno_logarSQLs = cursor.GetChar(1) == 'S';
-                _retorno_ativo = cursor.GetChar(2) == 'S';
-                _retorno_lPing = cursor.GetChar(3) == 'S';
-                _retorno_gPing = cursor.GetChar(4) == 'S';
-                // Set only when a row is found; the lock name is built from this value, so it
-                // keeps its earlier value otherwise.
-                identificacao_engine = cursor.GetString(5);
+                if (cursor.Read())
+                {
+                    _retorno_sleep = cursor.GetInt32(0);
+                    // Flag columns are single characters; only 'S' counts as true.
+                    _retorno_logarSQLs = cursor.GetChar(1) == 'S';
+                    _retorno_ativo = cursor.GetChar(2) == 'S';
+                    _retorno_lPing = cursor.GetChar(3) == 'S';
+                    _retorno_gPing = cursor.GetChar(4) == 'S';
+                    // Set only when a row is found; the lock name is built from this value, so it
+                    // keeps its earlier value otherwise.
+                    identificacao_engine = cursor.GetString(5);
+                }
             }
-            cursor.Close();
+            finally
+            {
+                cursor.Close();
+            }
 
             sleep = _retorno_sleep;
             logarSQLs = _retorno_logarSQLs;
@@ -252,8 +257,9 @@ namespace EvreLin
                 IDbCommand command = manager.NewCommand("select ULTIMO_CODIGO from engines where identificacao = @identificacao and codigoloja = @codigoloja", CommandType.Text);
                 manager.NewParam(command, "identificacao", Settings.GetString("serviceID", ""));
                 manager.NewParam(command, "codigoloja", ObterCodigoLojaLocal(manager));
-                // A missing row gives 0 rather than an exception.
-                codigo = Convert.ToInt32(command.ExecuteScalar() ?? 0);
+                // A missing row or a NULL ULTIMO_CODIGO gives 0 rather than an exception.
+                object ultimo = command.ExecuteScalar();
+                codigo = Convert.IsDBNull(ultimo) ? 0 : Convert.ToInt32(ultimo ?? 0);
             });
             return codigo;
         }

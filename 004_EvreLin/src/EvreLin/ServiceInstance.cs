@@ -61,7 +61,8 @@ namespace EvreLin
         {
             int Sleep = 1000;
             bool reiniciar = false;  
-            while (!terminar)
+            // A loop left behind by Iniciar (a pause and a continue within one sleep) ends here too.
+            while (!terminar && thread == Thread.CurrentThread)
             {
                 EmErro = false;
                 multiplicador = 1;
