@@ -67,14 +67,16 @@ namespace AlroTo.Framework.Data.DAO
         }
 
         static Dictionary<string, string> commands = null;
+        static readonly object carregando = new object();
 		
 		private static void LoadCommands()
 		{
-			// Not thread-safe: the dictionary is assigned before Load runs, so a concurrent caller
-			// can see it empty, and a failed Load leaves it empty until Reset.
+			// One caller loads while the others wait; a failed Load is tried again on the next Get.
+			lock (carregando)
 			if( commands == null ){
 				commands = new Dictionary<string, string>();
-                Load();
+				try { Load(); }
+				catch { commands = null; throw; }
 				}
 		}
 		
