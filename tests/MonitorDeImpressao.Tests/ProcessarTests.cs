@@ -129,15 +129,15 @@ namespace MonitorDeImpressao.Tests
         {
             File.WriteAllText("ecf-teste.txt", "");
             ECF_1_7 ecf = new ECF_1_7(logica, "bematech");
-            XmlReader r = XmlReader.Create(new StringReader("<ECF><cupom cpf=\"\" nome=\"\" endereco=\"\" obs=\"\">" +
-                "<item codigo=\"1\" descricao=\"Pao\" aliquota=\"FF\" qtd=\"1\" valor=\"5\"/><efetuaPagamento forma=\"00\" valor=\"5\" desconto=\"1\"/>" +
+            XmlReader r = XmlReader.Create(new StringReader("<ECF><set_FormaPagamento descricao=\"Cartao\"/><cupom cpf=\"\" nome=\"\" endereco=\"\" obs=\"\">" +
+                "<item codigo=\"1\" descricao=\"Pao\" aliquota=\"FF\" qtd=\"1\" valor=\"5\"/><efetuaPagamento forma=\"01\" valor=\"5\" desconto=\"1\"/>" +
                 "</cupom><LeituraX/></ECF>"));
             while (r.Read())
             {
                 if (r.NodeType == XmlNodeType.Element) ecf.BeginTag(r);
                 else if (r.NodeType == XmlNodeType.EndElement) ecf.EndTag(r);
             }
-            Assert.Contains("DESCONTO R$ 1.00\nDinheiro R$ 5.00\nTOTAL R$ 4.00\nTROCO R$ 1.00\n\n\nFIM DO CUPOM\nLEITURA X\n", File.ReadAllText("ecf-teste.txt"));
+            Assert.Contains("DESCONTO R$ 1.00\nCartao R$ 5.00\nTOTAL R$ 4.00\nTROCO R$ 1.00\n\n\nFIM DO CUPOM\nLEITURA X\n", File.ReadAllText("ecf-teste.txt"));
             Assert.Throws<InvalidOperationException>(() => ecf.AbrirRelatorioGerencial());
         }
 

@@ -196,12 +196,12 @@ namespace MonitorDeImpressao.Drivers
         }       
 
         /// <summary>
-        /// Always reprograms the last slot: with 10 payment methods loaded, index "9" is
-        /// overwritten. The list is then reloaded so FormasPagamento shows the change.
+        /// Programs the slot after the last: with 10 payment methods loaded, index "10" is
+        /// added. The list is then reloaded so FormasPagamento shows the change.
         /// </summary>
         protected void MudarFormaPagamento(String descricao)
         {
-            int indiceParaAtualizar = dispositivo.FormasPagamento.Length - 1;
+            int indiceParaAtualizar = dispositivo.FormasPagamento.Length;
 
             dispositivo.ProgramaFormaPagamento(
                                                 descricao
