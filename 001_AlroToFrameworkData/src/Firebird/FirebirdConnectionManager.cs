@@ -26,20 +26,19 @@ namespace AlroTo.Framework.Data.Firebird
 		}
 
 		/// <summary>
-		/// Despite the name, returns the Firebird connection, or null if the connection is of
-		/// another type.
+		/// Returns null if the current connection is not an FbConnection.
 		/// </summary>
-		public FbConnection GetMySqlConnection()
+		public FbConnection GetFirebirdConnection()
 		{
 			return this.Connection as FbConnection;
 		}
 
-		public FbConnection GetTransactionalMySqlConnection()
+		public FbConnection GetTransactionalFirebirdConnection()
 		{
 			return this.TransactionalConnection as FbConnection;
 		}
 
-		public FbTransaction GetMySqlTransaction()
+		public FbTransaction GetFirebirdTransaction()
 		{
 			return this.Transaction as FbTransaction;
 		}
