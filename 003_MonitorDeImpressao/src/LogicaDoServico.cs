@@ -42,7 +42,6 @@ namespace MonitorDeImpressao
 
         public LogicaDoServico()
         {
-            var dir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             PrepararConexoes();
         }
 
@@ -131,8 +130,7 @@ namespace MonitorDeImpressao
 
         private string is_decodificar(string aStr)
         {
-            string Retorno = Delphi.Decodificar(aStr, 9635);
-            return Retorno;
+            return Delphi.Decodificar(aStr, 9635);
         }
 
         /// <summary>

@@ -86,7 +86,7 @@ namespace AlroTo.Framework.Data.DAO
 			if( commands.ContainsKey(key) ){
 				// Records which key is in use so later errors can name it.
 				Utils.Context = "SQL.Get(" + key + ")";
-				return (string)commands[key];
+				return commands[key];
 				}
 			else
 				throw new Exception("SQL command key '" + key + "' not found. Please verify the SQLFile or your code.");

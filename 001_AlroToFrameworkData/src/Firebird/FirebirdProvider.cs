@@ -39,8 +39,7 @@ namespace AlroTo.Framework.Data.Firebird
 		{
 			// Names are trimmed so padding from the SQL file or callers does not break parameter
 			// matching.
-			var _param = new FbParameter(name.Trim(), value);
-			return _param;
+			return new FbParameter(name.Trim(), value);
 		}
 
         public IDataParameter NewParam(IDbCommand command, string name, object value)

@@ -43,8 +43,7 @@ namespace AlroTo.Framework.Data.MySql
 			Debug.WriteLine(name + " = " + value);
 			// Names are trimmed so padding does not break parameter matching; the name is logged
 			// before trimming.
-			var _param = new MySqlParameter(name.Trim(), value);
-			return _param;
+			return new MySqlParameter(name.Trim(), value);
 		}
 
         public IDataParameter NewParam(IDbCommand command, string name, object value)

@@ -38,8 +38,7 @@ namespace AlroTo.Framework.Data.Postgres
         public IDataParameter NewParam(string name, object value)
 		{
 			// Names are trimmed so padding does not break parameter matching.
-			var _param = new NpgsqlParameter(name.Trim(), value);
-			return _param;
+			return new NpgsqlParameter(name.Trim(), value);
 		}
 
         public IDataParameter NewParam(IDbCommand command, string name, object value)

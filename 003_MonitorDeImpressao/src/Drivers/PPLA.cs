@@ -103,7 +103,7 @@ namespace MonitorDeImpressao.Drivers
                 // Field widths are fixed: the subtype is padded to 3 digits, then Y and X follow,
                 // each ×100 and padded to 4 digits. Example: Y=1.5 gives "0150". Values of 100 or
                 // more overflow the width.
-                buffer.Append(this.SubTypeFontCode.ToString().PadLeft(3, '0'));
+                buffer.Append(this.SubTypeFontCode.PadLeft(3, '0'));
                 // Y comes before X here, matching the order of the fields.
                 buffer.Append(((int)(Y * 100)).ToString().PadLeft(4, '0'));
                 buffer.Append(((int)(X * 100)).ToString().PadLeft(4, '0'));

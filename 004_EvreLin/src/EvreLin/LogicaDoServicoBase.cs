@@ -381,11 +381,9 @@ namespace EvreLin
         /// </summary>
         internal bool LiberarLock(Manager globalManager)
         {
-            bool r = false;
             IDbCommand command = globalManager.NewCommand("select RELEASE_LOCK(@nomelock)", CommandType.Text);
             globalManager.NewParam(command, "nomelock", "lock_" + identificacao_engine);
-            r = command.ExecuteScalar() != null;
-            return r;
+            return command.ExecuteScalar() != null;
         }
 
         public virtual void Executar(Manager manager)
