@@ -53,12 +53,12 @@ namespace MonitorDeImpressao.Drivers
 
         public override void BeginBold() 
         {
-            Write((char) 27 + "E");
+            Write(ESC + "E");
         }
 
         public override void EndBold() 
         {
-            Write((char)27 + "F");
+            Write(ESC + "F");
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace MonitorDeImpressao.Drivers
         public override void Clear() 
         { 
             base.Clear();
-            buffer.Append((char)2);
+            buffer.Append((char)STX);
         }
 
         public override void Advance(int times = 1)
