@@ -1,7 +1,7 @@
 namespace MonitorDeImpressao
 {
     /// <summary>
-    /// Has the same member names as ServiceBase but no behaviour; nothing shown uses it.
+    /// Has the same member names as ServiceBase but no behaviour; nothing uses it.
     /// </summary>
     class FakeServiceBase
     {

@@ -15,7 +15,7 @@ namespace MonitorDeImpressao
         private static string lastMessage = "";
         /// <summary>
         /// lastMessage and lastTimeMessage are set after each database log attempt, even a failed
-        /// one, but nothing shown reads them.
+        /// one, but nothing reads them.
         /// </summary>
         private static DateTime lastTimeMessage = DateTime.Now;
 
